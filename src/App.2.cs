@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace LicMan
+{
+    class App
+    {
+        internal string ID = "";
+        internal string desc = "";
+
+        internal List<Lic> licenses = new List<Lic>();
+    }
+}
