@@ -380,7 +380,7 @@ namespace LicMan
         }
 		
 		
-        private static void GetLics(List<Lic> lics, string s) 
+        internal static void GetLics(List<Lic> lics, string s) 
         {
             while (s.Length > 0)
             {
@@ -607,17 +607,17 @@ namespace LicMan
 									}
 								}
 							}
-							else
+						}
+						else
+						{
+							if(!Silent)
 							{
-								if(!Silent)
-								{
 
-									if (ar.ErrorCode == ActivationError.UnknownCustomer) MsgBox("Wrong user or password.");
-									if (ar.ErrorCode == ActivationError.UnknownApplication) MsgBox("Wrong application ID.");
-									if (ar.ErrorCode == ActivationError.Unknown) MsgBox("Activation unknown error");
-									if (ar.ErrorCode == ActivationError.NoLicense) MsgBox("Activation unavailable.");
-									if (ar.ErrorCode == ActivationError.Expired) MsgBox("Activation expired.");
-								}
+								if (ar.ErrorCode == ActivationError.UnknownCustomer) MsgBox("Wrong user or password.");
+								if (ar.ErrorCode == ActivationError.UnknownApplication) MsgBox("Wrong application ID.");
+								if (ar.ErrorCode == ActivationError.Unknown) MsgBox("Activation unknown error");
+								if (ar.ErrorCode == ActivationError.NoLicense) MsgBox("Activation unavailable.");
+								if (ar.ErrorCode == ActivationError.Expired) MsgBox("Activation expired.");
 							}
 						}
                     }
@@ -644,6 +644,7 @@ namespace LicMan
                         m = m + e.Message + " | ";
                         e = e.InnerException;
                     } while (e != null);
+                    MsgBox(m);
                 }
             }            
         }
@@ -683,73 +684,4 @@ namespace LicMan
 			}
 		}
 	}
-	
-    class Encryptor : IDisposable
-    {
-        byte[] iv;
-        byte[] k;
-        byte[] p;
-        byte[] c;
-
-        public byte[] IV { get { return iv; } }
-        public byte[] K { get { return k; } }
-        public byte[] P { get { return p; } }
-        public byte[] C { get { return c; } }
-
-        System.Security.Cryptography.RijndaelManaged rij;
-
-        public Encryptor(string userName, string password)
-        {
-            rij = new System.Security.Cryptography.RijndaelManaged();
-            rij.GenerateIV();
-            rij.GenerateKey();
-
-            iv = rij.IV;
-            k = rij.Key;
-
-            c = Encrypt(userName);
-            p = Encrypt(password);
-        }
-        public void Dispose()
-        {
-            try { if (rij != null) rij.Clear(); }
-            catch { }
-            rij = null;
-        }
-
-        private byte[] Encrypt(string thing)
-        {
-            using (System.Security.Cryptography.ICryptoTransform t = rij.CreateEncryptor(k, iv))
-            using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
-            {
-                using (System.Security.Cryptography.CryptoStream cs = new System.Security.Cryptography.CryptoStream(ms, t, System.Security.Cryptography.CryptoStreamMode.Write))
-                using (System.IO.StreamWriter sw = new System.IO.StreamWriter(cs))
-                { sw.Write(thing); }
-                return ms.ToArray();
-            }
-        }
-
-        public static Login Get(string customerID, string password)
-        {
-            using (Encryptor crypt = new Encryptor(customerID, password))
-            {
-                return new Login { C = crypt.C, P = crypt.P, I = crypt.IV, K = crypt.K };
-            }
-        }
-    }
-	
-    static class ProductActivation
-    {
-        public static WebReference.Service GetInstance(string customerID, string password)
-        {
-            WebReference.Service s = new WebReference.Service();
-			Program.SetProxy(s);
-            if (!String.IsNullOrEmpty(customerID))
-            {
-                s.LoginValue = Encryptor.Get(customerID, password);
-            }
-          
-            return s;
-        }
-    }
 }

@@ -1,0 +1,8 @@
+namespace LicMan
+{
+	class Lic
+	{
+		internal string appKey = "";
+		internal string desc = "";
+	}
+}
