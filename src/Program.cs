@@ -671,8 +671,8 @@ namespace LicMan
                     
 					if (!String.IsNullOrEmpty(Program.Proxy.User))
 					{
-						proxyObject.Credentials = new NetworkCredential(Program.Proxy.User, Program.Proxy.Password);
 						proxyObject.UseDefaultCredentials = false;
+						proxyObject.Credentials = new NetworkCredential(Program.Proxy.User, Program.Proxy.Password);
 					}
 					else
 					{

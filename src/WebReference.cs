@@ -10,10 +10,13 @@ namespace LicMan.WebReference
 	public class Service : SoapHttpClientProtocol
 	{
 		public Login LoginValue;
+		// read once, as a generated client's settings are: under Mono, in a second AppDomain (the test runner's),
+		// the first SoapHttpClientProtocol replaces the config system, and the setting is no longer seen
+		static string url = ConfigurationManager.AppSettings["LicMan.WebReference.Service"];
 
 		public Service()
 		{
-			Url = ConfigurationManager.AppSettings["LicMan.WebReference.Service"];
+			Url = url;
 		}
 
 		[SoapHeader("LoginValue")]
