@@ -49,7 +49,7 @@ namespace Tests
 				{
 					if (f.GetType().Name == "MessageBoxForm")
 					{
-						messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+						messages.Add(Field<string>(f, "msgbox_text"));
 						f.Close();
 						return;
 					}
