@@ -22,7 +22,7 @@ namespace LicMan
 		{ 
 			undef, // request from command line
 			auto,  // try activation on host, on error create new  
-			nou,   // create new licencse 
+			nou,   // create new license 
 			old    // extract license from another host
 		}
 	
@@ -585,7 +585,7 @@ namespace LicMan
 									{
 										using (RegistryKey k = hklm.CreateSubKey("SOFTWARE\\GalviVel\\License"))
 										{
-											if (k != null && k != null)
+											if (k != null)
 											{
 												k.SetValue(appId, u);
 											}
@@ -599,7 +599,7 @@ namespace LicMan
 									{
 										using (RegistryKey k = hklm.CreateSubKey("SOFTWARE\\GalviVel\\License"))
 										{
-											if (k != null && k != null)
+											if (k != null)
 											{
 												k.SetValue(appId, u);
 											}
