@@ -217,6 +217,7 @@ namespace Tests
 			Process.Start("mono", "\"" + exe + "\" /SILENT /ACTIVATE APPID=A1 USERID=u USERPW=p /USEPROXY PROXYADDRESS=127.0.0.1 PROXYPORT="
 				+ ((IPEndPoint)proxy.LocalEndpoint).Port + " PROXYUSER=u PROXYPW=p").WaitForExit();
 			proxy.Stop();
+			Directory.Delete(dir, true);
 
 			Assert.Equal(2, requests.Count);
 			Assert.Contains("http://licence.invalid/Service.asmx", requests[1]);
